@@ -180,13 +180,15 @@ namespace Evritra.Modern.Plugins.BelreNia.Modules.UserInfoModule
                         { UserInfoConstants.UserLangName, LangName },
                         { UserInfoConstants.UserRegionName, RegionName },
                     };
-                    // Both values are stored before the event is sent and stay stored whatever the
-                    // send returns. A later run then finds them equal and sends nothing for this
-                    // change.
-                    SetLangToRegistry(LangName);
-                    SetRegionToRegistry(RegionName);
                     bool bRet = RealTimeEventEngineManager.GetInstance().CallReportEventWaited(
                         UserInfoConstants.UserInfoEventName, monitorData);
+                    // Both values are stored only once the event is sent, so a change that could
+                    // not be sent is found again by a later run.
+                    if (bRet)
+                    {
+                        SetLangToRegistry(LangName);
+                        SetRegionToRegistry(RegionName);
+                    }
                     return bRet;
                 }
                 else
