@@ -10,7 +10,7 @@ namespace Evritra.Modern.Plugins.BelreNia.DMCore
      * */
     public abstract class ModuleBase
     {
-        protected readonly string moduleName;
+        private readonly string moduleName;
         protected readonly DebugLoggingAgent debugLoggingAgent;
         protected readonly SettingsAgent settingsAgent;
         protected readonly ErrorReportingAgent errorReportingAgent;
