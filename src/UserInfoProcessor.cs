@@ -24,7 +24,7 @@ namespace Evritra.Modern.Plugins.BelreNia.Modules.UserInfoModule
     /**
      * constant class definition for UserInfo
      * */
-       class UserInfoConstants
+    class UserInfoConstants
     {
         public static readonly string UserInfoEventName = "realtime_user_info";
         public static readonly string UserLangName = "user.lang";
