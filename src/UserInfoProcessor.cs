@@ -222,15 +222,14 @@ namespace Evritra.Modern.Plugins.BelreNia.Modules.UserInfoModule
                         // and "" only when the key exists without this value. The caller treats
                         // both as nothing stored yet. A value that is not a string makes the cast
                         // throw, and the method then returns string.Empty.
-                        string lang = (string)Registry.GetValue(UserInfoConstants.UserInfoRegistryLocation,
+                        return (string)Registry.GetValue(UserInfoConstants.UserInfoRegistryLocation,
                             UserInfoConstants.UserInfoLangKey, "");
-                        return lang;
                     }
                 }
             }
             catch (Exception e)
             {
-                Logger.Log(Logger.LogSeverity.Error, "the GetLangFromRegistry failed, exception=" + e.Message.ToString());
+                Logger.Log(Logger.LogSeverity.Error, "the GetLangFromRegistry failed, exception=" + e.Message);
             }
 
             return string.Empty;
@@ -246,15 +245,14 @@ namespace Evritra.Modern.Plugins.BelreNia.Modules.UserInfoModule
                     {
                         // Same parent-key check and null or non-string handling as in
                         // GetLangFromRegistry.
-                        string region = (string)Registry.GetValue(UserInfoConstants.UserInfoRegistryLocation,
+                        return (string)Registry.GetValue(UserInfoConstants.UserInfoRegistryLocation,
                             UserInfoConstants.UserInfoRegionKey, "");
-                        return region;
                     }
                 }
             }
             catch (Exception e)
             {
-                Logger.Log(Logger.LogSeverity.Error, "the GetRegionFromRegistry failed, exception=" + e.Message.ToString());
+                Logger.Log(Logger.LogSeverity.Error, "the GetRegionFromRegistry failed, exception=" + e.Message);
             }
 
             return string.Empty;
@@ -277,7 +275,7 @@ namespace Evritra.Modern.Plugins.BelreNia.Modules.UserInfoModule
             }
             catch (Exception e)
             {
-                Logger.Log(Logger.LogSeverity.Error, "the SetLangToRegistry failed, exception=" + e.Message.ToString());
+                Logger.Log(Logger.LogSeverity.Error, "the SetLangToRegistry failed, exception=" + e.Message);
             }
         }
 
@@ -297,7 +295,7 @@ namespace Evritra.Modern.Plugins.BelreNia.Modules.UserInfoModule
             }
             catch (Exception e)
             {
-                Logger.Log(Logger.LogSeverity.Error, "the SetRegionToRegistry failed, exception=" + e.Message.ToString());
+                Logger.Log(Logger.LogSeverity.Error, "the SetRegionToRegistry failed, exception=" + e.Message);
             }
         }
     }
