@@ -160,19 +160,19 @@ namespace Evritra.Modern.Plugins.BelreNia.Modules.UserInfoModule
 
                 string RegistryLang = this.GetLangFromRegistry();
                 string RegistryRegion = this.GetRegionFromRegistry();
-                bool isMonitorSys = false;
+                bool isUserInfoChanged = false;
                 // An empty or missing stored value counts as a change, so the first run for a user
                 // always sends the event.
                 if (string.IsNullOrEmpty(RegistryLang) || RegistryLang != LangName)
                 {
-                    isMonitorSys = true;
+                    isUserInfoChanged = true;
                 }
                 if (string.IsNullOrEmpty(RegistryRegion) || RegistryRegion != RegionName)
                 {
-                    isMonitorSys = true;
+                    isUserInfoChanged = true;
                 }
 
-                if (isMonitorSys)
+                if (isUserInfoChanged)
                 {
                     // These keys are the field names sent with the realtime_user_info event.
                     Dictionary<string, string> monitorData = new Dictionary<string, string>
